@@ -13,8 +13,6 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
 using System.ServiceModel;
-using BelneLia.SLM.SLMCommute.Resources;
-using System.ComponentModel;
 
 namespace BelneLia.SLM.SLMCommute.ViewModel
 {
@@ -27,7 +25,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 		#endregion
 
 		#region Fields
-		BelneLia.SLM.SLMCommute.Interop.AspenSplash.SplashWindow _aspenSplash;
+		Interop.AspenSplash.SplashWindow _aspenSplash;
 		Interop.SLMErrorDialogLib.SLMCommonErrorDialogObject _slmCommonErrorDlg;
 		BelneLia.SLM.SLMCommute.HtmlHelp.HtmlHelp slmHtmlHelp = new BelneLia.SLM.SLMCommute.HtmlHelp.HtmlHelp();
 		private ObservableCollectionEx<ServerViewModel> _serverCollection = new ObservableCollectionEx<ServerViewModel>();
@@ -78,7 +76,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceVerbose, "ENTER", "VERBOSE");
 				try
 				{
-					_aspenSplash = new BelneLia.SLM.SLMCommute.Interop.AspenSplash.SplashWindow();
+					_aspenSplash = new Interop.AspenSplash.SplashWindow();
 					_aspenSplash.SetSplashTimeout(15000);
 					_aspenSplash.ShowSplash2("SLM Commute", "BelneLia SLM", "V12", 2001, Int16.Parse(DateTime.Now.Year.ToString()), Properties.Resources.Copyright);
 					_aspenSplash.SetStatusText("Searching Configured License Server...");

@@ -103,4 +103,56 @@ namespace Interop.SLMCommuteLib
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		void InitStandaloneSystem([MarshalAs(UnmanagedType.BStr)] string LicenseName, [MarshalAs(UnmanagedType.BStr)] string LicenseVersion, [MarshalAs(UnmanagedType.BStr)] ref string errstring);
 	}
+
+	/// <summary>
+	/// The base of ISecServer. Nothing here calls its members, so none are declared.
+	/// </summary>
+	[Guid("59A23826-1603-41E8-A877-C97EE06991A0")]
+	[TypeIdentifier()]
+	[ComImport()]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	public interface ISecServer4
+	{
+	}
+
+	/// <summary>
+	/// The callback that CheckoutLicense takes for a lost license; the callers pass null.
+	/// </summary>
+	[Guid("0E76232A-22AD-4FDC-97F0-30EA4D149958")]
+	[TypeIdentifier()]
+	[ComImport()]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	public interface ISecCallback
+	{
+	}
+
+	/// <summary>
+	/// A further interface of the SecServer object; the callers only query for it.
+	/// </summary>
+	[Guid("D3EECAFA-84E0-4600-BED9-F12906ADB774")]
+	[TypeIdentifier()]
+	[ComImport()]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	public interface ISLMUtility
+	{
+	}
+
+	/// <summary>
+	/// Coclass interface of ISecServer: "new SecServer()" creates the COM class SecServerClass,
+	/// the same class that Type.GetTypeFromCLSID reaches with its CLSID. It has no TypeIdentifier:
+	/// with ISecServer's Guid that would make the two one equivalent type.
+	/// </summary>
+	[Guid("A61D34E7-943C-4B91-A7CB-EFEC599ED919")]
+	[ComImport()]
+	[CoClass(typeof(SecServerClass))]
+	public interface SecServer : ISecServer
+	{
+	}
+
+	[Guid("1460FDB4-752B-11D4-B067-0090271CF383")]
+	[ComImport()]
+	[ClassInterface(ClassInterfaceType.None)]
+	public class SecServerClass
+	{
+	}
 }
