@@ -238,9 +238,6 @@ namespace BelneLia.SLM.SLMCommute.Model
                             Licenses.Add(lice);
                         }
                         bucket.Licenses = Licenses.OrderBy((License l) => { return l.LicenseName; }).ToList<License>();
-                        // This assignment replaces the sorted list from the line above, so the
-                        // licenses stay in input order.
-                        bucket.Licenses = Licenses;
                         buckets.Add(bucket);
                     }
                     server.Buckets = buckets;

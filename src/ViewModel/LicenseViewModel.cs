@@ -439,16 +439,13 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
         }
 
-        /// <summary>
-        /// The length check reads ProductName, not Name.
-        /// </summary>
         private string ValidateName()
         {
             if (String.IsNullOrEmpty(Name))
             {
                 return ("License Name needs to be entered.");
             }
-            else if (ProductName.Length < 5)
+            else if (Name.Length < 5)
             {
                 return "License Name should have more than 5 letters.";
             }
