@@ -32,18 +32,18 @@ namespace BelneLia.SLM.SLMCommute.Data
                 cssCommute.GetConfiguredServerList(out string forceServer);
                 cssCommute.GetCommutedLicenseList();
 
-                cssCommute.GetCommuterLicensesOnServer("license-server.example", out string licenses);
+                cssCommute.GetCommuterLicensesOnServer(serverName, out string licenses);
 
                 // A licence entry is "server|licence|bucket|0|0|count", and several entries are
-                // separated by commas, as in the return call below.
+                // separated by commas.
                 licenses = $"dev-server.example|SLM_ACM_MODEL_EXPORT|default|0|0|1";
                 // The last argument is the number of days to commute, here 1.
                 cssCommute.CommuteLicenses("dev-server.example", licenses, 1);
 
                 cssCommute.GetCommutedLicenses();
 
-                licenses = "license-server.example|SLM_Pool|default|0|0|2,license-server.example|SLM_AspenPlus|default|0|0|1,license-server.example|SLM_HYSYS_Process|default|0|0|2";
-                cssCommute.UnCommuteLicenses("license-server.example", licenses);
+                // The licence commuted above is returned.
+                cssCommute.UnCommuteLicenses("dev-server.example", licenses);
 
                 cssCommute.GetCommutedLicenses();
             }

@@ -68,6 +68,7 @@ namespace BelneLia.SLM.SLMCommute.HtmlHelp
 
             //Get Help Folder and Version Registry key.
             strAspenCommonDir = objKey.GetValue(strAspenCommon_RegKey)?.ToString();
+            objKey.Close();
             // An empty or whitespace value counts as missing, the same as an absent key.
             if (String.IsNullOrWhiteSpace(strAspenCommonDir))
             {
@@ -81,9 +82,14 @@ namespace BelneLia.SLM.SLMCommute.HtmlHelp
                 strError = SLM_Commute_HELP_FILES;
                 return false;
             }
-            // The version value is required here: if it is absent, ToString on null throws instead
-            // of returning false.
-            string strProdVersion = objProdHelpKey.GetValue(strATVersion_RegKey).ToString();
+            // The version value is required here, the same as the setup value above.
+            string strProdVersion = objProdHelpKey.GetValue(strATVersion_RegKey)?.ToString();
+            if (strProdVersion == null)
+            {
+                objProdHelpKey.Close();
+                strError = SLM_Commute_HELP_FILES;
+                return false;
+            }
             string strVer;
             // Only the major part is kept, for example "12.1.3" gives "12".
             if (strProdVersion.IndexOf('.') != -1)
@@ -109,9 +115,14 @@ namespace BelneLia.SLM.SLMCommute.HtmlHelp
 
             strLandingPagePath = objProdHelpKey.GetValue(strLandingPagePath_Key)?.ToString();
             strHelpExtractExePath = objProdHelpKey.GetValue(strHelpExtractExePath_Key)?.ToString();
-            // Unlike the two values above, this one has no null check, so a missing folder value
-            // throws.
-            strHtmlDir = objProdHelpKey.GetValue(strRegRootFolder).ToString();
+            // Unlike the two values above, this one is required.
+            strHtmlDir = objProdHelpKey.GetValue(strRegRootFolder)?.ToString();
+            objProdHelpKey.Close();
+            if (strHtmlDir == null)
+            {
+                strError = SLM_Commute_HELP_FILES;
+                return false;
+            }
 
             string strHelpdllPath = Path.Combine(strHtmlDir, strHtmlHelp_Dll);
             if (!File.Exists(strHelpdllPath))

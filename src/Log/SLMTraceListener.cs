@@ -105,12 +105,13 @@ namespace BelneLia.SLM.SLMCommute.Log
             int frame = 0;
             // Frame 0 is this method. Frames are skipped while they belong to System classes, such
             // as Trace's dispatch, or to this listener, so the first frame reported is the code
-            // that logged.
+            // that logged; the last frame is reported when there is none, and a method with no
+            // type, such as a dynamic method, gives an empty class name.
             do {
                 frame = frame + 1;
                 methodDetails = stackTrace.GetFrame(frame).GetMethod();
-                className = methodDetails.ReflectedType.FullName;
-            } while(className.StartsWith("System") || className.EndsWith("SLMTraceListener"));
+                className = methodDetails.ReflectedType?.FullName ?? "";
+            } while(frame + 1 < stackTrace.FrameCount && (className.StartsWith("System") || className.EndsWith("SLMTraceListener")));
 
 			message.Append(": Function: ");
 			message.Append(className);

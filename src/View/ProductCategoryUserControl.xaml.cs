@@ -77,7 +77,6 @@ namespace BelneLia.SLM.SLMCommute.View
                     System.Windows.Input.Mouse.OverrideCursor = Cursors.Wait;
                 }
             }
-            System.Windows.Input.Mouse.OverrideCursor = null;
         }
 
         /// <summary>
@@ -154,6 +153,10 @@ namespace BelneLia.SLM.SLMCommute.View
                     TreeViewItem currentChild = parent.ItemContainerGenerator.ContainerFromIndex(currentIndex) as TreeViewItem;
                     if (currentChild != null && currentChild.IsEnabled)
                         return currentChild;
+                    // Up ends at the first sibling and goes on from the parent, as Down does past
+                    // the last.
+                    if (e.Key == Key.Up && currentIndex == 0)
+                        break;
                 }
                 // Top-level items have the TreeView as parent. The cast fails there and the search
                 // ends with null.

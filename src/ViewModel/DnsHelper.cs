@@ -106,8 +106,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                     hostname = GetHostName(hostname);
                 }
                 // Keeps the part before the first dot, e.g. "server01.corp.example" gives
-                // "server01".
-                servername = ((hostname.ToString()).Split('.'))[0];
+                // "server01". An address that found no name is kept whole.
+                servername = IPAddress.TryParse(hostname, out ip) ? hostname : ((hostname.ToString()).Split('.'))[0];
             }
             catch (Exception ex)
             {

@@ -220,6 +220,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			TokensCommuted = 0;
 			LicensesCommuted = 0;
 			_commutedLicenseCollection.Clear();
+			_commutedSuitesOrTokensCollection.Clear();
 
 			try
 			{
@@ -823,6 +824,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 								group lic by lic.IssuingServer into g
 								select new { key = g.Key, lics = g };
 
+					List<License> failedLics = new List<License>();
 					foreach (var g in query)
 					{
 						int iCount = 1;
@@ -850,11 +852,17 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
 						if (String.Compare(err, "") != 0)
 						{
-							Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceVerbose, "EXIT", "VERBOSE");
+							Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "error=" + err, "ERROR");
+							MessageBox.Show(err, "SLM Commute", MessageBoxButton.OK, MessageBoxImage.Error);
+							failedLics.AddRange(lics);
 						}
 					}
 
-					XmlHelper.DeleteXMLFile();
+					// Licences that could not be commuted stay in the file for the next start.
+					if (failedLics.Any())
+						XmlHelper.SerializeToXML(failedLics);
+					else
+						XmlHelper.DeleteXMLFile();
 				}
 
  			}
@@ -928,6 +936,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 							Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, errMsg, "ERROR");
 							return;
 						}
+						if (!bDayEnforced && CheckNumDaysToCommute(_dayToCommute) == 0) return;
 					}
 					else
 					{
@@ -1347,6 +1356,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 						{
 							_commuter.Uncommute(server, sLicUncommute);	
 						}	
+						licenseCheckForAdmin.Clear();
 						
 					}
 
@@ -1923,8 +1933,10 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
 				System.Windows.Application.Current.Shutdown();
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
+				System.Windows.Application.Current.Shutdown();
 			}
 		}
 
@@ -2128,7 +2140,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				IsCrossBucket = strBuckets.Count > 1;
 				IsCrossServer = strServers.Count > 1;
 
-				if (ServeList.Count() > 0)
+				if (ServeList.Count() > 1)
 				{
 					bCrossBuckets = true;
 					myMaxTokens = totalTokens;

@@ -94,11 +94,15 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 List<Server> servers = _commuter.GetCommuterLicensesOnServer(Name, out errorMsg);
                 Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceInfo, "After GetCommuterLicensesOnServer", "INFO");
                 
-                // When the server returns nothing, the dummy bucket stays and no error is shown.
-                // Because the base class has already removed DummyChild, the server is not queried
-                // again.
-                if (servers.Count() == 0)
+                // When the query fails or the server returns nothing, the dummy bucket stays, the
+                // error is shown and the node collapses with DummyChild back, so the next expand
+                // queries the server again.
+                if (servers == null || servers.Count() == 0)
                 {
+                    if (!string.IsNullOrEmpty(errorMsg))
+                        MessageBox.Show(errorMsg, "SLM Commute", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    IsExpanded = false;
+                    Children.Add(DummyChild);
                     return;
                 }
                 this.Server = servers[0];

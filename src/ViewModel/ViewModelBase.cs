@@ -25,7 +25,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
         /// <summary>
         /// One shared instance marks "not yet loaded" for every lazy node.
         /// </summary>
-        private static readonly ViewModelBase DummyChild = new ViewModelBase();
+        protected static readonly ViewModelBase DummyChild = new ViewModelBase();
 
         // constructor for root view model, while the following is for childern
         protected ViewModelBase()

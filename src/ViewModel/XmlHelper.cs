@@ -166,9 +166,9 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 }
                 xDocument.Save(config);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
             }
         }
 
@@ -313,9 +313,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             if (File.Exists(dataFile))
             {
                 XmlSerializer reader = new XmlSerializer(typeof(List<License>));
-                TextReader textReader = new StreamReader(dataFile);
-                lics = (List<License>)reader.Deserialize(textReader);
-                textReader.Close();
+                using (TextReader textReader = new StreamReader(dataFile))
+                    lics = (List<License>)reader.Deserialize(textReader);
             }
 
             return lics;
@@ -327,9 +326,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             XmlSerializer writer = new XmlSerializer(typeof(List<License>));
             // StreamWriter overwrites any existing file. This method has no catch, so write
             // failures reach the caller.
-            TextWriter textWriter = new StreamWriter(dataFile);
-            writer.Serialize(textWriter, lics);
-            textWriter.Close();
+            using (TextWriter textWriter = new StreamWriter(dataFile))
+                writer.Serialize(textWriter, lics);
         }
 
 
@@ -347,9 +345,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             if (File.Exists(dataFile))
             {
                 XmlSerializer reader = new XmlSerializer(typeof(List<InitLicenseInfo>));
-                TextReader textReader = new StreamReader(dataFile);
-                lics = (List<InitLicenseInfo>)reader.Deserialize(textReader);
-                textReader.Close();
+                using (TextReader textReader = new StreamReader(dataFile))
+                    lics = (List<InitLicenseInfo>)reader.Deserialize(textReader);
             }
 
             return lics;
@@ -363,9 +360,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 XmlSerializer writer = new XmlSerializer(typeof(List<InitLicenseInfo>));
                 // The file is overwritten. Failures are only traced, so callers cannot tell that
                 // the save failed.
-                TextWriter textWriter = new StreamWriter(dataFile);
-                writer.Serialize(textWriter, lics);
-                textWriter.Close();
+                using (TextWriter textWriter = new StreamWriter(dataFile))
+                    writer.Serialize(textWriter, lics);
             }
             catch (Exception ex)
             {
@@ -488,9 +484,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
                 string dataFile = GetRecentCommutedDataFile();
                 XmlSerializer writer = new XmlSerializer(typeof(List<License>));
-                TextWriter textWriter = new StreamWriter(dataFile);
-                writer.Serialize(textWriter, tmpLics);
-                textWriter.Close();
+                using (TextWriter textWriter = new StreamWriter(dataFile))
+                    writer.Serialize(textWriter, tmpLics);
             }
             catch (Exception ex)
             {
@@ -513,9 +508,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 if (File.Exists(dataFile))
                 {
                     XmlSerializer reader = new XmlSerializer(typeof(List<License>));
-                    TextReader textReader = new StreamReader(dataFile);
-                    lics = (List<License>)reader.Deserialize(textReader);
-                    textReader.Close();
+                    using (TextReader textReader = new StreamReader(dataFile))
+                        lics = (List<License>)reader.Deserialize(textReader);
                 }
 
                 foreach (License lic in lics)

@@ -49,11 +49,14 @@ namespace BelneLia.SLM.SLMCommute.Tests
 
                 using (RegistryKey setup = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BelneLia\Setup"))
                     setup.SetValue("ASPENCOMMON", Path.GetTempPath());
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BelneLia\SLM Commute").Close();
+                Assert.False(help.OpenHelpTopic());
                 using (RegistryKey product = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BelneLia\SLM Commute"))
-                {
                     product.SetValue("ATProductVersion", "12.1");
+                Assert.False(help.OpenHelpTopic());
+                Assert.Equal("SLM Commute Help files not found on this system.", help.GetHelpError());
+                using (RegistryKey product = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BelneLia\SLM Commute"))
                     product.SetValue(Environment.Is64BitProcess ? "HtmlHelp12FolderLocation64" : "HtmlHelp12FolderLocation", Path.GetTempPath());
-                }
                 Assert.False(help.OpenHelpTopic());
                 Assert.Equal("BelneLia Help libraries not found on this system.", help.GetHelpError());
             }

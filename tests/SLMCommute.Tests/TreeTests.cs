@@ -87,6 +87,30 @@ namespace BelneLia.SLM.SLMCommute.Tests
         }
 
         [Fact]
+        public void SelectLicense_TotalsTokensAndFlagsCrossBucketOnlyForSeveralBuckets()
+        {
+            List<Server> servers = Commuter.Convert("srv|SLM_A|default|0|0|117440512|2,srv|SLM_B|default|0|0|1|3,srv|SLM_C|other|0|0|1|5");
+            // As AddProductToBucket leaves them when config.xml names none of these licences.
+            servers[0].Buckets.ForEach(b => b.Products = new List<Product>());
+            LicenseTreeViewModel tree = new LicenseTreeViewModel(servers);
+            tree.AppInitializer();
+            List<LicenseViewModel> defaults = tree.ServerCollection[0].BucketCollection[0].LicenseCollection.ToList();
+            defaults.ForEach(l => l.IsChecked = true);
+
+            tree.SelectLicenseCommand.Execute(null);
+
+            Assert.Equal(new[] { 5, 3, 5 }, new[] { tree.TokenToCommute, tree.MinTokenToCommute, tree.MaxTokenToCommute });
+            Assert.Equal(30, tree.MaxCommuterDay);
+            Assert.True(tree.CanAdjustToken() && tree.CanCommuteByToken && !tree.IsCrossBucket);
+
+            tree.ServerCollection[0].BucketCollection[1].LicenseCollection[0].IsChecked = true;
+            tree.SelectLicenseCommand.Execute(null);
+
+            Assert.Equal(10, tree.MaxTokenToCommute);
+            Assert.True(!tree.CanAdjustToken() && !tree.CanCommuteByToken && tree.IsCrossBucket);
+        }
+
+        [Fact]
         public void CheckState_ProductAndLicensesFollowEachOther()
         {
             ProductViewModel product = SampleTree().ServerCollection[0].BucketCollection[0].ProductCollection[0];
