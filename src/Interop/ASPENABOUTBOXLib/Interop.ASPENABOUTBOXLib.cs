@@ -6,8 +6,8 @@ namespace Interop.ASPENABOUTBOXLib
 
 	/// <summary>
 	/// The about box of the installed about box COM library, with only the members that
-	/// LicenseTreeViewModel calls. The first commit did not hold the library's identifiers, so the
-	/// GUIDs here are this project's own and must match the registered type library.
+	/// LicenseTreeViewModel calls. The GUIDs here are this project's own and must match the
+	/// registered type library.
 	/// </summary>
 	[Guid("1E4E75BE-7DCB-494A-AA19-3222DB5104D9")]
 	[TypeIdentifier()]

@@ -6,8 +6,8 @@ namespace Interop.AspenSplash
 
 	/// <summary>
 	/// The splash screen of the installed splash COM library, with only the members that
-	/// LicenseTreeViewModel calls. The first commit did not hold the library's identifiers, so the
-	/// GUIDs here are this project's own and must match the registered type library.
+	/// LicenseTreeViewModel calls. The GUIDs here are this project's own and must match the
+	/// registered type library.
 	/// </summary>
 	[Guid("3529B1FB-5B25-4ACB-A729-5DF1CEE16AB7")]
 	[TypeIdentifier()]

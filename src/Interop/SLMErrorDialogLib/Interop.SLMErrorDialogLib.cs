@@ -6,8 +6,8 @@ namespace Interop.SLMErrorDialogLib
 
 	/// <summary>
 	/// The common error dialog of the installed error dialog COM library, with only the members
-	/// that LicenseTreeViewModel calls. The first commit did not hold the library's identifiers, so
-	/// the GUIDs here are this project's own and must match the registered type library.
+	/// that LicenseTreeViewModel calls. The GUIDs here are this project's own and must match the
+	/// registered type library.
 	/// </summary>
 	[Guid("FB500FD4-8765-491F-9E0C-C19B5838DF10")]
 	[TypeIdentifier()]
