@@ -49,7 +49,7 @@ namespace BelneLia.SLM.SLMCommute.Data
             }
             catch (Exception e)
             {
-                Console.WriteLine("Error {0}", e.Message.ToString());
+                Console.WriteLine("Error {0}", e.Message);
             }
             finally
             {

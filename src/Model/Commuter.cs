@@ -143,7 +143,7 @@ namespace BelneLia.SLM.SLMCommute.Model
             // ns ticks from 1601-01-01 to 1970-01-01 UTC, and 10000000 turns seconds into ticks.
             // For example, "0" gives the 1970-01-01 UTC instant shown in local time. A non-numeric
             // input throws FormatException.
-            return DateTime.FromFileTime((10000000 * (long)timet) + 116444736000000000);
+            return DateTime.FromFileTime((10000000 * timet) + 116444736000000000);
         }
 
         public static bool IsBaseLoadLicense(string licenseName)

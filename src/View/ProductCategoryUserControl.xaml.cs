@@ -61,7 +61,7 @@ namespace BelneLia.SLM.SLMCommute.View
                     // This is declared before it is assigned so the lambda can refer to itself and
                     // unsubscribe once generation is done.
                     EventHandler itemsGenerated = null;
-                    itemsGenerated = (EventHandler)((s, args) =>
+                    itemsGenerated = (s, args) =>
                     {
                         // StatusChanged also fires for in-progress states, so only the final
                         // ContainersGenerated state clears the cursor.
@@ -72,7 +72,7 @@ namespace BelneLia.SLM.SLMCommute.View
                             // work already waiting on the dispatcher.
                             tvi.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (ThreadStart)delegate { System.Windows.Input.Mouse.OverrideCursor = null; });
                         }
-                    });
+                    };
                     tvi.ItemContainerGenerator.StatusChanged += itemsGenerated;
                     System.Windows.Input.Mouse.OverrideCursor = Cursors.Wait;
                 }

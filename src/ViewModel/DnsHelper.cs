@@ -31,7 +31,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message, "ERROR");
                 // On a failed reverse lookup the address itself is returned, so callers still get
                 // displayable text.
                 return ip;
@@ -81,7 +81,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, hostname + " ERROR: " + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, hostname + " ERROR: " + ex.Message, "ERROR");
                 // Failure yields an empty string, whereas GetHostName hands back its input.
                 return string.Empty;
             }
@@ -107,11 +107,11 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 }
                 // Keeps the part before the first dot, e.g. "server01.corp.example" gives
                 // "server01". An address that found no name is kept whole.
-                servername = IPAddress.TryParse(hostname, out ip) ? hostname : ((hostname.ToString()).Split('.'))[0];
+                servername = IPAddress.TryParse(hostname, out ip) ? hostname : hostname.Split('.')[0];
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message, "ERROR");
                 // A null input throws inside the try and is returned as null.
                 return hostname;
             }

@@ -78,12 +78,12 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				{
 					_aspenSplash = new Interop.AspenSplash.SplashWindow();
 					_aspenSplash.SetSplashTimeout(15000);
-					_aspenSplash.ShowSplash2("SLM Commute", "BelneLia SLM", "V12", 2001, Int16.Parse(DateTime.Now.Year.ToString()), Properties.Resources.Copyright);
+					_aspenSplash.ShowSplash2("SLM Commute", "BelneLia SLM", "V12", 2001, (short)DateTime.Now.Year, Properties.Resources.Copyright);
 					_aspenSplash.SetStatusText("Searching Configured License Server...");
 				}
 				catch (Exception se)
 				{
-					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR:" + se.Message.ToString(), "ERROR");
+					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR:" + se.Message, "ERROR");
 				}
 				AppInitializer();
 
@@ -97,7 +97,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				}
 				catch (Exception e)
 				{
-					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR:" + e.Message.ToString(), "ERROR");
+					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR:" + e.Message, "ERROR");
 				}
 
 				_configserver = _commuter.GetConfiguredServers();
@@ -132,7 +132,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				}
 				catch (Exception e)
 				{
-					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR:" + e.Message.ToString(), "ERROR");
+					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR:" + e.Message, "ERROR");
 				}
 				
 				PopulateCommutedLicenses();
@@ -151,7 +151,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message, "ERROR");
 			}
 			finally
 			{
@@ -181,7 +181,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR:" + e.Message.ToString(), "ERROR");
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR:" + e.Message, "ERROR");
 			}
 		}
 		~LicenseTreeViewModel()
@@ -248,7 +248,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message, "ERROR");
 			}
 			finally
 			{
@@ -764,8 +764,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
-				return (new List<License>());
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message, "ERROR");
+				return new List<License>();
 			}
 		}
 
@@ -868,7 +868,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
  			}
 			catch (Exception e)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message, "ERROR");
 			}
 			Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceVerbose, "EXIT", "VERBOSE");
 		}
@@ -1038,7 +1038,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				}
 				catch (Exception e)
 				{
-					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
+					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message, "ERROR");
 				}
 				finally
 				{
@@ -1050,7 +1050,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message, "ERROR");
 			}
 			finally
 			{
@@ -1153,7 +1153,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 					{
 						for (int iLicenseCount = _commutedLicenseCollection.Count - 1; iLicenseCount >= 0; --iLicenseCount)
 						{
-							LicenseViewModel l = _commutedLicenseCollection[(iLicenseCount)];
+							LicenseViewModel l = _commutedLicenseCollection[iLicenseCount];
 
 							string server = l.ServerName;
 							string license = l.Name;
@@ -1444,7 +1444,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 						{
 							DateTime dt = licsToRecommute[0].ExpiryDate;
 							TimeSpan t = dt.Subtract(DateTime.Now);
-							int iDays = Int32.Parse(t.Days.ToString());
+							int iDays = t.Days;
 
 							CommuteLicenses(licsToRecommute, iDays, TokensCommuted);
 						}
@@ -1746,7 +1746,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
 			for (i = ServerCollection.Count - 1; i >= 0; --i)
 			{
-				ServerViewModel s = ServerCollection[(i)];
+				ServerViewModel s = ServerCollection[i];
 				if (s.IsSelected == true && !_configserver.Contains(s.Name))
 				{
 					Server removedFromCollectionServer = ServerCollection[i].Server;
@@ -1819,7 +1819,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message, "ERROR");
 				MessageBox.Show("AspenAboutBox.dll is not installed correctly.", "SLM Commute", MessageBoxButton.OK, MessageBoxImage.Warning);
 			}
 		}
@@ -1935,7 +1935,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message.ToString(), "ERROR");
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + e.Message, "ERROR");
 				System.Windows.Application.Current.Shutdown();
 			}
 		}
@@ -1988,7 +1988,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			{
 				if (string.IsNullOrEmpty(lic.MaxUnitAllowed))
 				{
-					lic.MaxUnitAllowed = max.ToString();
+					lic.MaxUnitAllowed = max;
 				}
 				if (Int32.Parse(lic.UnitReqd) > Int32.Parse(lic.MaxUnitAllowed))
 				{
@@ -2019,7 +2019,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			{
 				if (string.IsNullOrEmpty(lic.MaxUnitAllowed))
 				{
-					lic.MaxUnitAllowed = max.ToString();
+					lic.MaxUnitAllowed = max;
 				}
 				if (Int32.Parse(lic.UnitReqd) > Int32.Parse(lic.MaxUnitAllowed))
 				{
@@ -2367,7 +2367,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			}
 			catch (Exception se)
 			{
-				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + se.Message.ToString(), "ERROR");
+				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + se.Message, "ERROR");
 			}
 			Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceVerbose, "EXIT", "VERBOSE");
 

@@ -206,7 +206,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
         {
             if (!License.IsCommuted)
             {
-                if ((IsChecked == true))
+                if (IsChecked == true)
                 {
                     _state = LicenseNodeState.NeedToCommute;
                 }

@@ -30,7 +30,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 }
                 catch (System.Exception ex)
                 {
-                    Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
+                    Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message, "ERROR");
                     // When the folder cannot be created, the error is logged and an empty string
                     // is returned instead of throwing.
                     return string.Empty;
@@ -69,7 +69,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 }
                 catch (System.Exception ex)
                 {
-                    Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
+                    Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message, "ERROR");
                     return string.Empty;
                 }
 
@@ -125,7 +125,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 }
                 XDocument xDocument = XDocument.Load(GetSLMCommuteSetting());
 
-                XElement serverXML = xDocument.Descendants("Servers").Select(setting => setting).FirstOrDefault();
+                XElement serverXML = xDocument.Descendants("Servers").FirstOrDefault();
                 if (serverXML != null)
                 {
                     // RemoveAll drops every existing child and attribute of Servers, so the saved
@@ -138,7 +138,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                         if (!string.IsNullOrEmpty(server.ServerName))
                         {
                             XElement licXML = new XElement("Server",
-                                 new XAttribute("ServerName", server.ServerName.ToString()));
+                                 new XAttribute("ServerName", server.ServerName));
                             serverXML.Add(licXML);
                         }
                     }
@@ -155,7 +155,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                         if (!string.IsNullOrEmpty(server.ServerName))
                         {
                             XElement licXML = new XElement("Server",
-                                 new XAttribute("ServerName", server.ServerName.ToString()));
+                                 new XAttribute("ServerName", server.ServerName));
                             serverXML.Add(licXML);
                         }
                     }
@@ -168,7 +168,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message, "ERROR");
             }
         }
 
@@ -179,7 +179,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             {
                 if (System.IO.File.Exists(GetSLMCommuteSetting()))
                 {
-                    XElement serverXML = XDocument.Load(GetSLMCommuteSetting()).Descendants("Servers").Select(setting => setting).FirstOrDefault();
+                    XElement serverXML = XDocument.Load(GetSLMCommuteSetting()).Descendants("Servers").FirstOrDefault();
 
                     if (serverXML != null)
                     {
@@ -192,7 +192,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                         {
                             // Names are trimmed on load, so stray whitespace in the file is not
                             // kept.
-                            servers.Add(servertag.Header.ToString().Trim());
+                            servers.Add(servertag.Header.Trim());
                         }
                     }
                 }
@@ -217,7 +217,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 // products with no Visibility attribute are shown. If there is no Products
                 // element, or a Product or License lacks ProductName or LicenseName, this throws,
                 // and the catch shows a message and returns null.
-                var productTypes = XDocument.Load(GetSLMConfigFile()).Descendants("Products").Select(setting => setting).FirstOrDefault().Descendants("Product")
+                var productTypes = XDocument.Load(GetSLMConfigFile()).Descendants("Products").FirstOrDefault().Descendants("Product")
                                         .Where(lv1 => (lv1.Attribute("Visibility") == null) || ((lv1.Attribute("Visibility") != null) && (lv1.Attribute("Visibility").Value != "Hide")))
                                         .Select(lv1 => new Pair<string, IEnumerable<XElement>>
                                         (lv1.Attribute("ProductName").Value, lv1.Descendants("License"))
@@ -226,13 +226,13 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 List<Product> Products = new List<Product>();
                 foreach (var productType in productTypes)
                 {
-                    Product tmpProduct = new Product(productType.Header.ToString().Trim());
+                    Product tmpProduct = new Product(productType.Header.Trim());
                     licsString.AppendLine(productType.Header);
                     foreach (var licXML in productType.Children)
                     {
                         // Config names are stored without the "SLM_" prefix, so it is added here.
                         // Trim only affects the end, because the prefix comes first.
-                        License tmpLic = new License(("SLM_" + licXML.Attribute("LicenseName").Value.ToString()).Trim());
+                        License tmpLic = new License(("SLM_" + licXML.Attribute("LicenseName").Value).Trim());
                         licsString.AppendLine("     " + licXML.Attribute("LicenseName").Value);
                         Licenses.Add(tmpLic);
                     }
@@ -264,7 +264,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             try
             {
 
-                var productTypes = XDocument.Load(GetSLMConfigFile()).Descendants("Products").Select(setting => setting).FirstOrDefault().Descendants("Product")
+                var productTypes = XDocument.Load(GetSLMConfigFile()).Descendants("Products").FirstOrDefault().Descendants("Product")
                                         .Where(lv1 => (lv1.Attribute("Visibility") == null) || ((lv1.Attribute("Visibility") != null) && (lv1.Attribute("Visibility").Value != "Hide")))
                                         .Select(lv1 => new Pair<string, IEnumerable<XElement>>
                                         (lv1.Attribute("ProductName").Value, lv1.Descendants("License"))
@@ -274,12 +274,12 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 List<Product> Products = new List<Product>();
                 foreach (var productType in productTypes)
                 {
-                    Product tmpProduct = new Product(productType.Header.ToString().Trim());
+                    Product tmpProduct = new Product(productType.Header.Trim());
                     licsString.AppendLine(productType.Header);
                     List<License> tmpLics = new List<License>();
                     foreach (var licXML in productType.Children)
                     {
-                        License tmpLic = new License(("SLM_" + licXML.Attribute("LicenseName").Value.ToString()).Trim());
+                        License tmpLic = new License(("SLM_" + licXML.Attribute("LicenseName").Value).Trim());
                         licsString.AppendLine("     " + licXML.Attribute("LicenseName").Value);
                         tmpLics.Add(tmpLic);
                     }
@@ -365,7 +365,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message, "ERROR");
 
             }
         }
@@ -395,14 +395,14 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
             catch (UnauthorizedAccessException ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message, "ERROR");
 
                 // Any failure is treated as not administrator.
                 return false;
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "ERROR" + ex.Message, "ERROR");
                 return false;
             }
 
@@ -463,7 +463,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "Exception:" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "Exception:" + ex.Message, "ERROR");
 
             }
             Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceVerbose, "EXIT", "VERBOSE");
@@ -489,7 +489,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "Exception:" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "Exception:" + ex.Message, "ERROR");
 
             }
         }
@@ -521,7 +521,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "Exception:" + ex.Message.ToString(), "ERROR");
+                Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "Exception:" + ex.Message, "ERROR");
 
             }
             return commutedLicenses;
