@@ -12,10 +12,7 @@ namespace BelneLia.SLM.SLMCommute.Model
     {
         private const string strMAXCOMMUTERLICNUM = "SLMMAXCOMMUTERLICNUM";
 
-        /// <summary>
-        /// 0x07000000 written in decimal.
-        /// </summary>
-        private const int VLS_LICENSE_VERSION_700 = 117440512;  // = 0x07000000;
+        private const int VLS_LICENSE_VERSION_700 = 0x07000000;
 
         /// <summary>
         /// Static, so every Commuter shares one COM instance. The finalizer of any single instance
