@@ -101,22 +101,22 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				}
 
 				_configserver = _commuter.GetConfiguredServers();
-				List<string> myserver = new List<string>();
-				myserver.AddRange(_configserver.ToList());
+				List<string> serverNames = new List<string>();
+				serverNames.AddRange(_configserver.ToList());
 				List<string> configIps = new List<string>();
-				foreach (string server in myserver)
+				foreach (string server in serverNames)
 				{
 					configIps.Add(DnsHelper.GetIPAddress(server));
 				}
-				List<string> offlineservers = XmlHelper.LoadServerXML();
-				foreach ( string offserver in offlineservers)
+				List<string> savedServers = XmlHelper.LoadServerXML();
+				foreach ( string savedServer in savedServers)
 				{
-					if (!myserver.Contains(offserver) && !configIps.Contains( DnsHelper.GetIPAddress(offserver)) )
+					if (!serverNames.Contains(savedServer) && !configIps.Contains( DnsHelper.GetIPAddress(savedServer)) )
 					{
-						myserver.Add(offserver);
+						serverNames.Add(savedServer);
 					}
 				}
-				foreach (string name in myserver.Distinct(StringComparer.OrdinalIgnoreCase))
+				foreach (string name in serverNames.Distinct(StringComparer.OrdinalIgnoreCase))
 				{
 					if (String.IsNullOrEmpty(name.Trim()) == false)
 					{
@@ -262,10 +262,10 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 		/// <returns></returns>
 		private bool AlreadyHaveSuitesOrTokens()
 		{
-			IEnumerable<string> string_array = _commutedSuitesOrTokensCollection.Select(data => data.Name);
+			IEnumerable<string> licNames = _commutedSuitesOrTokensCollection.Select(data => data.Name);
 
-			if (string_array.Contains("AEA__Token") || string_array.Contains("SLM_Pool")
-				|| string_array.Contains("SLM_Suite"))
+			if (licNames.Contains("AEA__Token") || licNames.Contains("SLM_Pool")
+				|| licNames.Contains("SLM_Suite"))
 				return true;
 
 			return false;
@@ -827,7 +827,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 					List<License> failedLics = new List<License>();
 					foreach (var g in query)
 					{
-						int iCount = 1;
+						int iDays = 1;
 						string server = g.key.ToString();
 						string strLicCommuting = "";
 						string strLicGoingCommute = "";
@@ -843,12 +843,12 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 							}
 							strLicCommuting = l.IssuingServer + "|" + l.LicenseName + "|" + l.IssuingBucket + "|0|0|" + l.UnitReqd.ToString();
 							strLicGoingCommute = strLicGoingCommute + strLicCommuting + ",";
-							iCount = (l.ExpiryDate - l.BirthDate).Days;
+							iDays = (l.ExpiryDate - l.BirthDate).Days;
 						}
 
 						strLicGoingCommute = strLicGoingCommute.TrimEnd(',');
 
-						string err = _commuter.Commute(server, strLicGoingCommute, iCount);
+						string err = _commuter.Commute(server, strLicGoingCommute, iDays);
 
 						if (String.Compare(err, "") != 0)
 						{
@@ -1297,7 +1297,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
 					if (String.Compare(retStr, "") == 0)
 					{
-						Interop.SLMCommuteLib.SecServer server1 = _commuter.GetLocalSecServer();
+						Interop.SLMCommuteLib.SecServer localSecServer = _commuter.GetLocalSecServer();
 
 						_commuter.GetCommutedLicenses();
 
@@ -1305,14 +1305,14 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 						{
 							string res = "";
 
-							if (!_commuter.ValidateLicenseEx(i, ref res, server1))
+							if (!_commuter.ValidateLicenseEx(i, ref res, localSecServer))
 							{
 								Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceVerbose, "Validate Error " + res, "Error");
 								licenseCheckForAdmin.Add(i);
 							}
 						}
 
-						_commuter.ReleaseSecServer(server1);
+						_commuter.ReleaseSecServer(localSecServer);
 					}
 					else
 					{
@@ -1328,15 +1328,15 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 						string[] splitwords = licAll.Split(' ');
 
 						// Token/Suite licAll may include more than 1 license
-						string mylic = splitwords[0];
+						string errLicName = splitwords[0];
 						foreach (var s in splitwords)
 						{
 							if (s.Length > 0 && retStr.Contains(s))
 							{
-								mylic = s;
+								errLicName = s;
 							}
 						}
-						_slmCommonErrorDlg.Display(mylic, retStr);
+						_slmCommonErrorDlg.Display(errLicName, retStr);
 					}
 
 					// Commute all first and then check
@@ -1382,7 +1382,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 		/// <returns></returns>
 		private bool UncommuteLicenses(List<LicenseViewModel> Lics, bool recommuting = false)
 		{
-			bool returnBool = false;
+			bool bFailed = false;
 			var query = from lic in Lics
 						group lic by lic.ServerName into g
 						select new { key = g.Key, lics = g };
@@ -1426,9 +1426,9 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
 				licsAll = licsAll.TrimEnd(',');
 
-				string mystr = _commuter.Uncommute(server, licsAll);
+				string errMessage = _commuter.Uncommute(server, licsAll);
 
-				if (String.Compare(mystr, "") == 0)
+				if (String.Compare(errMessage, "") == 0)
 				{
 					if (bReloadToken && !recommuting)
 					{
@@ -1453,13 +1453,13 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				}
 				else
 				{
-					returnBool = true;
+					bFailed = true;
 
-					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "error=" + mystr, "ERROR");
-					MessageBox.Show(mystr, "SLM Commute", MessageBoxButton.OK, MessageBoxImage.Error);
+					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceError, "error=" + errMessage, "ERROR");
+					MessageBox.Show(errMessage, "SLM Commute", MessageBoxButton.OK, MessageBoxImage.Error);
 				}
 			}
-			return returnBool;
+			return bFailed;
 		}
 		#endregion
 
@@ -1509,24 +1509,24 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			{
 				TxtErrorMsg = "";
 
-				bool returnString = !AlreadyHaveSuitesOrTokens();
+				bool canCommute = !AlreadyHaveSuitesOrTokens();
 
 				if (_recentCommutedLicenseCollection.Any())
 				{
 					if (!_recentCommutedLicenseCollection.Any(s => s.NeedToRecommute == true))
 					{
-						returnString = !AlreadyHaveSuitesOrTokens();
+						canCommute = !AlreadyHaveSuitesOrTokens();
 					}
 					else if (CommutedLicenseCollection != null)
 					{
 						if (CommutedLicenseCollection.Any())
-							returnString = false;
+							canCommute = false;
 						else
-							returnString = true;
+							canCommute = true;
 					}
 				}
 
-				return returnString;
+				return canCommute;
 			}
 		}
 
@@ -1808,14 +1808,14 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 		{
 			try
 			{
-				Interop.ASPENABOUTBOXLib.AspenAboutBox slmObj = new Interop.ASPENABOUTBOXLib.AspenAboutBox();
+				Interop.ASPENABOUTBOXLib.AspenAboutBox aboutBox = new Interop.ASPENABOUTBOXLib.AspenAboutBox();
 
-				slmObj.AppName = "BelneLia SLM Commute";
-				slmObj.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-				slmObj.ExternalVersion = "V10";
-				slmObj.BeginCopyDate = "2012";
-				slmObj.EndCopyDate = DateTime.Now.Year.ToString();
-				slmObj.Show();
+				aboutBox.AppName = "BelneLia SLM Commute";
+				aboutBox.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+				aboutBox.ExternalVersion = "V10";
+				aboutBox.BeginCopyDate = "2012";
+				aboutBox.EndCopyDate = DateTime.Now.Year.ToString();
+				aboutBox.Show();
 			}
 			catch (Exception e)
 			{
@@ -2053,7 +2053,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				myMinimumTokens = 0;
 				myMaxTokens = 32766;
 				bCrossBuckets = false;
-				List<string> ServeList = new List<string>();
+				List<string> serverBucketKeys = new List<string>();
 
 				List<License> forRecommuteLics = new List<License>();
 				{
@@ -2122,9 +2122,9 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 							{
 								strServers.Add(l.IssuingServer);
 							}
-							if (!ServeList.Contains(myKey))
+							if (!serverBucketKeys.Contains(myKey))
 							{
-								ServeList.Add(myKey);
+								serverBucketKeys.Add(myKey);
 								maxtokenOneSuite = 0;
 							}
 							maxtokenOneSuite = maxtokenOneSuite + l.TokenValue * Int32.Parse(l.UnitReqd);
@@ -2140,7 +2140,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 				IsCrossBucket = strBuckets.Count > 1;
 				IsCrossServer = strServers.Count > 1;
 
-				if (ServeList.Count() > 1)
+				if (serverBucketKeys.Count() > 1)
 				{
 					bCrossBuckets = true;
 					myMaxTokens = totalTokens;
@@ -2399,12 +2399,12 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 			try
 			{
 				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceInfo, "serverName:" + serverName, "INFO");
-				BasicHttpBinding b1 = new BasicHttpBinding("BasicHttpBinding_ISLMComSecurityService");
+				BasicHttpBinding binding = new BasicHttpBinding("BasicHttpBinding_ISLMComSecurityService");
                             
 				string endPointStr = string.Format("http://{0}:{1}/SLMComSecurity/SLMComSecurityService/", serverName, port);
 				Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceInfo, "endPointStr:" + endPointStr, "INFO");
 				EndpointAddress endPoint = new EndpointAddress(endPointStr);
-				SLMComSecurityServiceClient sccClient = new SLMComSecurityServiceClient(b1, endPoint);
+				SLMComSecurityServiceClient sccClient = new SLMComSecurityServiceClient(binding, endPoint);
 				if (Utility.DecompressString(sccClient.GetState()) == "ok")
 				{
 					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceInfo, "state ok:", "INFO");
