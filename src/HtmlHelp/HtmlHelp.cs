@@ -150,12 +150,12 @@ namespace BelneLia.SLM.SLMCommute.HtmlHelp
             }
 
             strHtmlPath = strLandingPagePath;
-            var getV = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version.ToString();
+            var strAppVersion = Assembly.GetEntryAssembly()?.GetName().Version.ToString();
             // strProductTitle is a non-empty constant, so that part of the check is always false;
             // the version of the entry assembly can be null when there is no managed entry
             // assembly.
             if (String.IsNullOrEmpty(strHtmlPath) || String.IsNullOrEmpty(strHelpExtractExePath) ||
-                String.IsNullOrEmpty(strProductTitle) || String.IsNullOrEmpty(strVer) || String.IsNullOrEmpty(getV))
+                String.IsNullOrEmpty(strProductTitle) || String.IsNullOrEmpty(strVer) || String.IsNullOrEmpty(strAppVersion))
             {
                 strError = SLM_Commute_HELP_FILES;
                 return false;
@@ -171,7 +171,7 @@ namespace BelneLia.SLM.SLMCommute.HtmlHelp
                                                   BindingFlags.InvokeMethod,
                                                   null,
                                                   obj,
-                                                  new object[] { strProductTitle, strProdVersion, getV, strHtmlPath, strProductTitle, strHelpExtractExePath, false });
+                                                  new object[] { strProductTitle, strProdVersion, strAppVersion, strHtmlPath, strProductTitle, strHelpExtractExePath, false });
 
                 type.InvokeMember("HtmlHelpDisplayTopicWrap",
                                                   BindingFlags.InvokeMethod,

@@ -30,8 +30,8 @@ namespace BelneLia.SLM.SLMCommute.Model
                 // instance.
                 if (_mySecServer == null)
                 {
-                    Type secoSrvType = Type.GetTypeFromCLSID(new Guid("1460FDB4-752B-11D4-B067-0090271CF383"));
-                    _mySecServer = Activator.CreateInstance(secoSrvType) as SecServer;
+                    Type secServerType = Type.GetTypeFromCLSID(new Guid("1460FDB4-752B-11D4-B067-0090271CF383"));
+                    _mySecServer = Activator.CreateInstance(secServerType) as SecServer;
                 }
                 return _mySecServer;
             }
@@ -217,22 +217,22 @@ namespace BelneLia.SLM.SLMCommute.Model
                         List<License> Licenses = new List<License>();
                         foreach (var bl in bktGroup)
                         {
-                            License lice = new License(bl.licensename);
-                            lice.BirthDate = bl.birthdate;
-                            lice.ExpiryDate = bl.expirydate;
-                            lice.StartDate = bl.birthdate;
-                            lice.EndDate = bl.expirydate;
-                            lice.IssuingServer = bl.servername;
-                            lice.IssuingBucket = bl.bucketname;
-                            lice.IssuingProduct = bl.productname;
-                            lice.IsSelected = false;
-                            lice.UnitReqd = bl.units;
-                            lice.MaxUnitAllowed = maxUnits;
-                            lice.TokenValue = bl.tokenValue;
-                            lice.LicenseVersion = bl.licenseVersion;
-                            lice.FileBirthDate = bl.birthdate;
-                            lice.FileExpiryDate = bl.expirydate;
-                            Licenses.Add(lice);
+                            License license = new License(bl.licensename);
+                            license.BirthDate = bl.birthdate;
+                            license.ExpiryDate = bl.expirydate;
+                            license.StartDate = bl.birthdate;
+                            license.EndDate = bl.expirydate;
+                            license.IssuingServer = bl.servername;
+                            license.IssuingBucket = bl.bucketname;
+                            license.IssuingProduct = bl.productname;
+                            license.IsSelected = false;
+                            license.UnitReqd = bl.units;
+                            license.MaxUnitAllowed = maxUnits;
+                            license.TokenValue = bl.tokenValue;
+                            license.LicenseVersion = bl.licenseVersion;
+                            license.FileBirthDate = bl.birthdate;
+                            license.FileExpiryDate = bl.expirydate;
+                            Licenses.Add(license);
                         }
                         bucket.Licenses = Licenses.OrderBy((License l) => { return l.LicenseName; }).ToList<License>();
                         buckets.Add(bucket);
@@ -536,8 +536,8 @@ namespace BelneLia.SLM.SLMCommute.Model
             // instance is created with the variable set to the local machine name. The variable
             // stays set after the call returns.
             Environment.SetEnvironmentVariable("LSFORCEHOST", Environment.MachineName, EnvironmentVariableTarget.Process);
-            Type secoSrvType = Type.GetTypeFromCLSID(new Guid("1460FDB4-752B-11D4-B067-0090271CF383"));
-            return Activator.CreateInstance(secoSrvType) as SecServer;
+            Type secServerType = Type.GetTypeFromCLSID(new Guid("1460FDB4-752B-11D4-B067-0090271CF383"));
+            return Activator.CreateInstance(secServerType) as SecServer;
         }
 
         /// <summary>

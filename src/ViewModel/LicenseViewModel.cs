@@ -406,7 +406,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             }
         }
 
-        #region Validat inputs
+        #region Validate inputs
         public string Error
         {
             get { throw new NotImplementedException(); }
@@ -468,8 +468,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
         /// </summary>
         private string ValidateUnit()
         {
-            Regex vaildRegex = new Regex(@"^-?\d+$");
-            if (!vaildRegex.IsMatch(Unit.ToString()))
+            Regex validRegex = new Regex(@"^-?\d+$");
+            if (!validRegex.IsMatch(Unit.ToString()))
             {
                 return "The number of licenses should be integers.";
             }

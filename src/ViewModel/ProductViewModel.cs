@@ -58,8 +58,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             _isChecked = value;
 
             if (updateChildren && _isChecked.HasValue)
-                foreach (LicenseViewModel licen in LicenseCollection)
-                    licen.SetIsChecked(_isChecked, true, false);
+                foreach (LicenseViewModel license in LicenseCollection)
+                    license.SetIsChecked(_isChecked, true, false);
                 
             RaisePropertyChanged(() => IsChecked);
         }

@@ -56,7 +56,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
         /// Placeholder shown under the server so it can be expanded before the real buckets are
         /// loaded.
         /// </summary>
-        private BucketViewModel dummyBucket = new BucketViewModel(new BelneLia.SLM.SLMCommute.Model.Bucket("default"));
+        private BucketViewModel dummyBucket = new BucketViewModel(new Model.Bucket("default"));
 
         public ServerViewModel(Model.Server server)
         {
@@ -150,7 +150,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
         public void UpdateLicenseTreeOnBuckets(LicenseViewModel lv, bool available)
         {
             // find all the license nodes matching the given license, both directly under buckets and under products
-            var avalLicenses = BucketCollection.SelectMany(l => l.LicenseCollection)
+            var bucketLicenses = BucketCollection.SelectMany(l => l.LicenseCollection)
                   .Where(lc => DnsHelper.GetServerMachineName(lc.ServerName) == DnsHelper.GetServerMachineName(lv.ServerName) 
                   && lc.BucketName == lv.BucketName
                   && lc.Name == lv.Name);
@@ -161,13 +161,13 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                   && lc.BucketName == lv.BucketName
                   && lc.Name == lv.Name);
             
-            List<LicenseViewModel> licensesToRemove = new List<LicenseViewModel>();
+            List<LicenseViewModel> matchingLicenses = new List<LicenseViewModel>();
             // The matches are copied into a list before the nodes are changed, so the queries are
             // evaluated once.
-            licensesToRemove.AddRange(avalLicenses);
-            licensesToRemove.AddRange(productLics);
+            matchingLicenses.AddRange(bucketLicenses);
+            matchingLicenses.AddRange(productLics);
 
-            foreach (LicenseViewModel lnode in licensesToRemove)
+            foreach (LicenseViewModel lnode in matchingLicenses)
             {
                 if (available)
                 {

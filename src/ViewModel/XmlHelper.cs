@@ -186,7 +186,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                         // A Server element without a ServerName attribute throws during
                         // enumeration. The names read before it are still returned after the
                         // message box.
-                        var servertags = serverXML.Descendants("Server").Select(lv1 => new Pair<string>(lv1.Attribute("ServerName").Value));
+                        var servertags = serverXML.Descendants("Server").Select(server => new Pair<string>(server.Attribute("ServerName").Value));
 
                         foreach (var servertag in servertags)
                         {
@@ -218,9 +218,9 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 // element, or a Product or License lacks ProductName or LicenseName, this throws,
                 // and the catch shows a message and returns null.
                 var productTypes = XDocument.Load(GetSLMConfigFile()).Descendants("Products").FirstOrDefault().Descendants("Product")
-                                        .Where(lv1 => (lv1.Attribute("Visibility") == null) || ((lv1.Attribute("Visibility") != null) && (lv1.Attribute("Visibility").Value != "Hide")))
-                                        .Select(lv1 => new Pair<string, IEnumerable<XElement>>
-                                        (lv1.Attribute("ProductName").Value, lv1.Descendants("License"))
+                                        .Where(product => (product.Attribute("Visibility") == null) || ((product.Attribute("Visibility") != null) && (product.Attribute("Visibility").Value != "Hide")))
+                                        .Select(product => new Pair<string, IEnumerable<XElement>>
+                                        (product.Attribute("ProductName").Value, product.Descendants("License"))
                                                     );
                 StringBuilder licsString = new StringBuilder();
                 List<Product> Products = new List<Product>();
@@ -265,9 +265,9 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
             {
 
                 var productTypes = XDocument.Load(GetSLMConfigFile()).Descendants("Products").FirstOrDefault().Descendants("Product")
-                                        .Where(lv1 => (lv1.Attribute("Visibility") == null) || ((lv1.Attribute("Visibility") != null) && (lv1.Attribute("Visibility").Value != "Hide")))
-                                        .Select(lv1 => new Pair<string, IEnumerable<XElement>>
-                                        (lv1.Attribute("ProductName").Value, lv1.Descendants("License"))
+                                        .Where(product => (product.Attribute("Visibility") == null) || ((product.Attribute("Visibility") != null) && (product.Attribute("Visibility").Value != "Hide")))
+                                        .Select(product => new Pair<string, IEnumerable<XElement>>
+                                        (product.Attribute("ProductName").Value, product.Descendants("License"))
                                                     );
                 StringBuilder licsString = new StringBuilder();
 
