@@ -70,8 +70,6 @@ namespace BelneLia.SLM.SLMCommute.Log
 			StringBuilder stb = new StringBuilder();
             StackTrace trace = new StackTrace(fNeedFileInfo: true);
 
-			string indent = "";
-
 			for (int i = 0; i < trace.FrameCount; i++)
 			{
 				StackFrame frame = trace.GetFrame(i);
@@ -82,8 +80,6 @@ namespace BelneLia.SLM.SLMCommute.Log
 				stb.Append (frame.GetFileName());
 				stb.Append (" Line Number: ");
 				stb.Append (frame.GetFileLineNumber());
-
-                indent += "  ";
 			}
 
 			return stb.ToString();

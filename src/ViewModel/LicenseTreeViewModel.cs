@@ -2429,10 +2429,8 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceInfo, " roleCreated = true", "INFO");
 					roleCreated = true;
 
-					string domain = "";
-					string userID = "";
-					domain = Environment.UserDomainName;
-					userID = System.Environment.UserName;
+					string domain = Environment.UserDomainName;
+					string userID = Environment.UserName;
 					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceInfo, " domain = " + domain, "INFO");
 					Trace.WriteLineIf(SLMTraceListener.TraceSwitch.TraceInfo, " user id = " + userID, "INFO");
 					domain = Utility.CompressString(domain);

@@ -42,16 +42,14 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
         public static string GetSLMDataFile()
         {
-            string path = GetSLMCommonAppDataFolder() + "\\licenses.xml";
-            return path;
+            return GetSLMCommonAppDataFolder() + "\\licenses.xml";
         }
 
 
 
         public static string GetRecentCommutedDataFile()
         {
-            string path = GetSLMCommonAppDataFolder() + "\\commutedlicenses.xml";
-            return path;
+            return GetSLMCommonAppDataFolder() + "\\commutedlicenses.xml";
         }
 
         public static string GetSLMLocalSettingFolder()
@@ -80,9 +78,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
         public static string GetSLMConfigFile()
         {
-            string currentPath = GetSLMCommonAppDataFolder() + @"\config.xml";
-
-            return currentPath;
+            return GetSLMCommonAppDataFolder() + @"\config.xml";
         }
 
         /// <summary>
@@ -91,14 +87,12 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
         /// <returns></returns>
         public static string GetLicenseInitFile()
         {
-            string currentPath = GetSLMCommonAppDataFolder() + @"\licenseInit.xml";
-            return currentPath;
+            return GetSLMCommonAppDataFolder() + @"\licenseInit.xml";
         }
 
         public static string GetSLMCommuteSetting()
         {
-            string currentPath = GetSLMLocalSettingFolder() + @"\SLMCommuteSetting.xml";
-            return currentPath;
+            return GetSLMLocalSettingFolder() + @"\SLMCommuteSetting.xml";
         }
 
         public static void SaveServerXML(List<Server> servers)
@@ -113,8 +107,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
 
 
                     XmlDocument document = new XmlDocument();
-                    XmlDeclaration xmldecl;
-                    xmldecl = document.CreateXmlDeclaration("1.0", null, null);
+                    XmlDeclaration xmldecl = document.CreateXmlDeclaration("1.0", null, null);
 
                     document.AppendChild(xmldecl);
                     //create the root element
@@ -478,8 +471,7 @@ namespace BelneLia.SLM.SLMCommute.ViewModel
                 {
                     // Only the underlying License objects are stored, in collection order;
                     // view-model state is not saved.
-                    License tmpLic = lic.License;
-                    tmpLics.Add(tmpLic);
+                    tmpLics.Add(lic.License);
                 }
 
                 string dataFile = GetRecentCommutedDataFile();
