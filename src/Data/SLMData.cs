@@ -36,7 +36,7 @@ namespace BelneLia.SLM.SLMCommute.Data
 
                 // A licence entry is "server|licence|bucket|0|0|count", and several entries are
                 // separated by commas.
-                licenses = $"dev-server.example|SLM_ACM_MODEL_EXPORT|default|0|0|1";
+                licenses = "dev-server.example|SLM_ACM_MODEL_EXPORT|default|0|0|1";
                 // The last argument is the number of days to commute, here 1.
                 cssCommute.CommuteLicenses("dev-server.example", licenses, 1);
 
